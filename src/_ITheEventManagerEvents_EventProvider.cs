@@ -343,6 +343,30 @@ namespace igfxEMLib
 			}
 		}
 
+		event _ITheEventManagerEvents_InitiateDisplayChangeEventHandler _ITheEventManagerEvents_Event.InitiateDisplayChange
+		{
+			add { add_InitiateDisplayChange(value); }
+			remove { remove_InitiateDisplayChange(value); }
+		}
+
+		event _ITheEventManagerEvents_InitiateDeviceChangeEventHandler _ITheEventManagerEvents_Event.InitiateDeviceChange
+		{
+			add { add_InitiateDeviceChange(value); }
+			remove { remove_InitiateDeviceChange(value); }
+		}
+
+		event _ITheEventManagerEvents_InitiatePowerChangeEventHandler _ITheEventManagerEvents_Event.InitiatePowerChange
+		{
+			add { add_InitiatePowerChange(value); }
+			remove { remove_InitiatePowerChange(value); }
+		}
+
+		event _ITheEventManagerEvents_InitiateDWMCompositionChangeEventHandler _ITheEventManagerEvents_Event.InitiateDWMCompositionChange
+		{
+			add { add_InitiateDWMCompositionChange(value); }
+			remove { remove_InitiateDWMCompositionChange(value); }
+		}
+
 		/// <summary>
 		/// container must implement IConnectionPointContainer or the cast throws. The connection
 		/// point lookup waits until the first add.
