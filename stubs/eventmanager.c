@@ -56,6 +56,9 @@ static int same(const GUID *a, const GUID *b) { return memcmp(a, b, sizeof(GUID)
 
 /* Connection point */
 
+static ULONG PointAddRef(Point *self) { return ++self->refs; }
+static ULONG ManagerAddRef(Manager *self);
+
 static HRESULT PointQueryInterface(Point *self, const GUID *riid, void **out)
 {
 	if (!out)
@@ -63,12 +66,10 @@ static HRESULT PointQueryInterface(Point *self, const GUID *riid, void **out)
 	*out = NULL;
 	if (!same(riid, &IID_IUnknown) && !same(riid, &IID_IConnectionPoint))
 		return E_NOINTERFACE;
-	self->refs++;
+	PointAddRef(self);
 	*out = self;
 	return S_OK;
 }
-
-static ULONG PointAddRef(Point *self) { return ++self->refs; }
 
 static ULONG PointRelease(Point *self)
 {
@@ -98,7 +99,7 @@ static HRESULT PointGetConnectionPointContainer(Point *self, void **out)
 	*out = self->owner;
 	if (!self->owner)
 		return E_UNEXPECTED;
-	self->owner->refs++;
+	ManagerAddRef(self->owner);
 	return S_OK;
 }
 
@@ -153,6 +154,8 @@ static void *PointVtbl[] = {
 
 /* Event manager: the connection point container */
 
+static ULONG ManagerAddRef(Manager *self) { return ++self->refs; }
+
 static HRESULT ManagerQueryInterface(Manager *self, const GUID *riid, void **out)
 {
 	if (!out)
@@ -160,12 +163,10 @@ static HRESULT ManagerQueryInterface(Manager *self, const GUID *riid, void **out
 	*out = NULL;
 	if (!same(riid, &IID_IUnknown) && !same(riid, &IID_IConnectionPointContainer))
 		return E_NOINTERFACE;
-	self->refs++;
+	ManagerAddRef(self);
 	*out = self;
 	return S_OK;
 }
-
-static ULONG ManagerAddRef(Manager *self) { return ++self->refs; }
 
 static ULONG ManagerRelease(Manager *self)
 {
@@ -186,7 +187,7 @@ static HRESULT ManagerFindConnectionPoint(Manager *self, const GUID *riid, void 
 	*out = NULL;
 	if (!same(riid, &IID_Events))
 		return CONNECT_E_NOCONNECTION;
-	self->point->refs++;
+	PointAddRef(self->point);
 	*out = self->point;
 	return S_OK;
 }
