@@ -377,10 +377,29 @@ namespace igfxEMLib
 		}
 
 		/// <summary>
-		/// Only suppresses finalization. Sinks stay advised until their handlers are removed.
+		/// Unadvises every sink still advised and releases the connection point, as the last remove
+		/// does, so no handler fires after this.
 		/// </summary>
 		public void Dispose()
 		{
+			Monitor.Enter(this);
+			try
+			{
+				if (m_ConnectionPoint != null)
+				{
+					foreach (_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper in m_aEventSinkHelpers)
+					{
+						this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
+					}
+					Marshal.ReleaseComObject(this.m_ConnectionPoint);
+					this.m_ConnectionPoint = null;
+					this.m_aEventSinkHelpers = null;
+				}
+			}
+			finally
+			{
+				Monitor.Exit(this);
+			}
 			GC.SuppressFinalize(this);
 		}
 	}

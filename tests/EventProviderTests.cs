@@ -110,4 +110,14 @@ public class EventProviderTests
 		m_Events.InitiateDWMCompositionChange += m_Composition;
 		Assert.Equal(new[] { "composition" }, SendAll());
 	}
+
+	[Fact]
+	public void DisposeUnadvisesEverySinkAndReleasesTheConnectionPoint()
+	{
+		AddAll();
+		((System.IDisposable)m_Events).Dispose();
+		Assert.Empty(SendAll());
+		Assert.Equal(0, EventManagerStandIn.SinkCount(m_Manager));
+		Assert.Equal(1, EventManagerStandIn.PointReferences(m_Manager));
+	}
 }
