@@ -24,7 +24,6 @@ namespace igfxEMLib
 		/// </summary>
 		private void Init()
 		{
-			IConnectionPoint connectionPoint2;
 			Guid riid = new Guid(new byte[]
 			{
 				205,
@@ -44,8 +43,7 @@ namespace igfxEMLib
 				119,
 				243
 			});
-			m_ConnectionPointContainer.FindConnectionPoint(ref riid, out connectionPoint2);
-			m_ConnectionPoint = (IConnectionPoint)connectionPoint2;
+			m_ConnectionPointContainer.FindConnectionPoint(ref riid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new ArrayList();
 		}
 
