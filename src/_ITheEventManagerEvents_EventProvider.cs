@@ -19,30 +19,12 @@ namespace igfxEMLib
 		private IConnectionPoint m_ConnectionPoint;
 
 		/// <summary>
-		/// Runs on the first add, under the lock. It finds the connection point for the interface
-		/// whose ID these bytes form and starts an empty sink list.
+		/// Runs on the first add, under the lock. It finds the connection point for
+		/// _ITheEventManagerEvents and starts an empty sink list.
 		/// </summary>
 		private void Init()
 		{
-			Guid riid = new Guid(new byte[]
-			{
-				205,
-				46,
-				197,
-				33,
-				200,
-				111,
-				208,
-				79,
-				147,
-				5,
-				126,
-				9,
-				217,
-				186,
-				119,
-				243
-			});
+			Guid riid = typeof(_ITheEventManagerEvents).GUID;
 			m_ConnectionPointContainer.FindConnectionPoint(ref riid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new ArrayList();
 		}
