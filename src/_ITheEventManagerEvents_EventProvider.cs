@@ -43,12 +43,12 @@ namespace igfxEMLib
 					this.Init();
 				}
 				_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = new _ITheEventManagerEvents_SinkHelper();
-				int m_dwCookie;
+				int cookie;
 				// Advise runs before the delegate is stored or the sink listed. If Advise throws,
 				// nothing is recorded, and a callback arriving before the delegate is set is
 				// ignored.
-				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out m_dwCookie);
-				iTheEventManagerEvents_SinkHelper.m_dwCookie = m_dwCookie;
+				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out cookie);
+				iTheEventManagerEvents_SinkHelper.m_dwCookie = cookie;
 				iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate = value;
 				this.m_aEventSinkHelpers.Add(iTheEventManagerEvents_SinkHelper);
 			}
@@ -68,17 +68,17 @@ namespace igfxEMLib
 				if (m_aEventSinkHelpers != null)
 				{
 					int count = m_aEventSinkHelpers.Count;
-					int num = 0;
+					int index = 0;
 					if (0 < count)
 					{
 						while (true)
 						{
-							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[num];
+							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
 							// Only the first matching sink is removed, so a handler added twice
 							// needs two removes. A handler that matches nothing is ignored.
 							if (iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate).Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
 								// count was read before RemoveAt, so a value of 1 means the list
 								// is now empty. The connection point is released so the next add
@@ -92,8 +92,8 @@ namespace igfxEMLib
 							}
 							else
 							{
-								num++;
-								if (num >= count)
+								index++;
+								if (index >= count)
 								{
 									break;
 								}
@@ -123,9 +123,9 @@ namespace igfxEMLib
 					this.Init();
 				}
 				_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = new _ITheEventManagerEvents_SinkHelper();
-				int m_dwCookie;
-				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out m_dwCookie);
-				iTheEventManagerEvents_SinkHelper.m_dwCookie = m_dwCookie;
+				int cookie;
+				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out cookie);
+				iTheEventManagerEvents_SinkHelper.m_dwCookie = cookie;
 				iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate = value;
 				this.m_aEventSinkHelpers.Add(iTheEventManagerEvents_SinkHelper);
 			}
@@ -146,15 +146,15 @@ namespace igfxEMLib
 				if (m_aEventSinkHelpers != null)
 				{
 					int count = m_aEventSinkHelpers.Count;
-					int num = 0;
+					int index = 0;
 					if (0 < count)
 					{
 						while (true)
 						{
-							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[num];
+							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
 							if (iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate).Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
 								if (count <= 1)
 								{
@@ -165,8 +165,8 @@ namespace igfxEMLib
 							}
 							else
 							{
-								num++;
-								if (num >= count)
+								index++;
+								if (index >= count)
 								{
 									break;
 								}
@@ -196,9 +196,9 @@ namespace igfxEMLib
 					this.Init();
 				}
 				_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = new _ITheEventManagerEvents_SinkHelper();
-				int m_dwCookie;
-				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out m_dwCookie);
-				iTheEventManagerEvents_SinkHelper.m_dwCookie = m_dwCookie;
+				int cookie;
+				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out cookie);
+				iTheEventManagerEvents_SinkHelper.m_dwCookie = cookie;
 				iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate = value;
 				this.m_aEventSinkHelpers.Add(iTheEventManagerEvents_SinkHelper);
 			}
@@ -216,15 +216,15 @@ namespace igfxEMLib
 				if (m_aEventSinkHelpers != null)
 				{
 					int count = m_aEventSinkHelpers.Count;
-					int num = 0;
+					int index = 0;
 					if (0 < count)
 					{
 						while (true)
 						{
-							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[num];
+							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
 							if (iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate).Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
 								if (count <= 1)
 								{
@@ -235,8 +235,8 @@ namespace igfxEMLib
 							}
 							else
 							{
-								num++;
-								if (num >= count)
+								index++;
+								if (index >= count)
 								{
 									break;
 								}
@@ -266,9 +266,9 @@ namespace igfxEMLib
 					this.Init();
 				}
 				_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = new _ITheEventManagerEvents_SinkHelper();
-				int m_dwCookie;
-				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out m_dwCookie);
-				iTheEventManagerEvents_SinkHelper.m_dwCookie = m_dwCookie;
+				int cookie;
+				this.m_ConnectionPoint.Advise(iTheEventManagerEvents_SinkHelper, out cookie);
+				iTheEventManagerEvents_SinkHelper.m_dwCookie = cookie;
 				iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate = value;
 				this.m_aEventSinkHelpers.Add(iTheEventManagerEvents_SinkHelper);
 			}
@@ -286,15 +286,15 @@ namespace igfxEMLib
 				if (m_aEventSinkHelpers != null)
 				{
 					int count = m_aEventSinkHelpers.Count;
-					int num = 0;
+					int index = 0;
 					if (0 < count)
 					{
 						while (true)
 						{
-							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[num];
+							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
 							if (iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate).Equals(value))
 							{
-								this.m_aEventSinkHelpers.RemoveAt(num);
+								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
 								if (count <= 1)
 								{
@@ -305,8 +305,8 @@ namespace igfxEMLib
 							}
 							else
 							{
-								num++;
-								if (num >= count)
+								index++;
+								if (index >= count)
 								{
 									break;
 								}
