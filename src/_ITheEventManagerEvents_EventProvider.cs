@@ -76,7 +76,7 @@ namespace igfxEMLib
 							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
 							// Only the first matching sink is removed, so a handler added twice
 							// needs two removes. A handler that matches nothing is ignored.
-							if (iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate).Equals(value))
+							if (iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate != null && iTheEventManagerEvents_SinkHelper.m_InitiateDisplayChangeDelegate.Equals(value))
 							{
 								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
@@ -152,7 +152,7 @@ namespace igfxEMLib
 						while (true)
 						{
 							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
-							if (iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate).Equals(value))
+							if (iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate != null && iTheEventManagerEvents_SinkHelper.m_InitiateDeviceChangeDelegate.Equals(value))
 							{
 								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
@@ -222,7 +222,7 @@ namespace igfxEMLib
 						while (true)
 						{
 							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
-							if (iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate).Equals(value))
+							if (iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate != null && iTheEventManagerEvents_SinkHelper.m_InitiatePowerChangeDelegate.Equals(value))
 							{
 								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
@@ -292,7 +292,7 @@ namespace igfxEMLib
 						while (true)
 						{
 							_ITheEventManagerEvents_SinkHelper iTheEventManagerEvents_SinkHelper = (_ITheEventManagerEvents_SinkHelper)m_aEventSinkHelpers[index];
-							if (iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate != null && ((Delegate)iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate).Equals(value))
+							if (iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate != null && iTheEventManagerEvents_SinkHelper.m_InitiateDWMCompositionChangeDelegate.Equals(value))
 							{
 								this.m_aEventSinkHelpers.RemoveAt(index);
 								this.m_ConnectionPoint.Unadvise(iTheEventManagerEvents_SinkHelper.m_dwCookie);
